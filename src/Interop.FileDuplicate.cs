@@ -162,6 +162,27 @@ public class CFileDuplicateClass : IFileDuplicate, CFileDuplicate, _IFileDuplica
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
     [System.Runtime.InteropServices.DispId(50)]
     public virtual extern void ClearParams();
+
+    [method: System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+    public virtual extern event _IFileDuplicateEvents_OnErrorEventHandler OnError;
+
+    [method: System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+    public virtual extern event _IFileDuplicateEvents_OnScanStartEventHandler OnScanStart;
+
+    [method: System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+    public virtual extern event _IFileDuplicateEvents_OnScanItemChangedEventHandler OnScanItemChanged;
+
+    [method: System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+    public virtual extern event _IFileDuplicateEvents_OnScanFinishEventHandler OnScanFinish;
+
+    [method: System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+    public virtual extern event _IFileDuplicateEvents_OnCleanStartEventHandler OnCleanStart;
+
+    [method: System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+    public virtual extern event _IFileDuplicateEvents_OnCleanFinishEventHandler OnCleanFinish;
+
+    [method: System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+    public virtual extern event _IFileDuplicateEvents_OnProgressEventHandler OnProgress;
 }
  
 /// <summary>
@@ -197,6 +218,19 @@ public interface IFileDuplicate {
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
     [System.Runtime.InteropServices.DispId(50)]
     void ClearParams();
+}
+ 
+/// <summary>
+/// Coclass interface through which callers create the engine with new CFileDuplicate(). It has no
+/// members of its own.
+/// </summary>
+[
+   System.Runtime.InteropServices.ComImport, 
+   System.Runtime.InteropServices.Guid("CA72EFB7-D2DF-4ECF-A9FB-89668"+
+"C40BB1E"), 
+   System.Runtime.InteropServices.CoClass(typeof(CFileDuplicateClass))
+]
+public interface CFileDuplicate : IFileDuplicate, _IFileDuplicateEvents_Event {
 }
  
 /// <summary>
@@ -253,6 +287,32 @@ public interface _IFileDuplicateEvents {
     [System.Runtime.InteropServices.DispId(170)]
     void OnProgress(
         [System.Runtime.InteropServices.In(), System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string CurFileName);
+}
+
+/// <summary>
+/// Managed view of the event source. ComEventInterface names the source interface and the provider
+/// that wires a subscription to the native connection point.
+/// </summary>
+[
+   System.Runtime.InteropServices.ComEventInterface(
+      typeof(_IFileDuplicateEvents), typeof(_IFileDuplicateEvents_EventProvider)), 
+   System.Runtime.InteropServices.ComVisible(false)
+]
+public interface _IFileDuplicateEvents_Event {
+    
+    event _IFileDuplicateEvents_OnErrorEventHandler OnError;
+    
+    event _IFileDuplicateEvents_OnScanStartEventHandler OnScanStart;
+    
+    event _IFileDuplicateEvents_OnScanItemChangedEventHandler OnScanItemChanged;
+    
+    event _IFileDuplicateEvents_OnScanFinishEventHandler OnScanFinish;
+    
+    event _IFileDuplicateEvents_OnCleanStartEventHandler OnCleanStart;
+    
+    event _IFileDuplicateEvents_OnCleanFinishEventHandler OnCleanFinish;
+    
+    event _IFileDuplicateEvents_OnProgressEventHandler OnProgress;
 }
 
 /// <summary>

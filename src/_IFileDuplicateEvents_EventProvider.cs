@@ -5,7 +5,7 @@ using System.Runtime.InteropServices.ComTypes;
 
 namespace FileDuplicate
 {
-	internal sealed partial class _IFileDuplicateEvents_EventProvider : _IFileDuplicateEvents_Event, IDisposable
+	public sealed partial class _IFileDuplicateEvents_EventProvider : _IFileDuplicateEvents_Event, IDisposable
 	{
 		private IConnectionPointContainer m_ConnectionPointContainer;
 		private ArrayList m_aEventSinkHelpers;
@@ -360,6 +360,24 @@ namespace FileDuplicate
 		public _IFileDuplicateEvents_EventProvider(Object container)
 		{
 			m_ConnectionPointContainer = (IConnectionPointContainer)container;
+		}
+		/// <summary>
+		/// Teardown for Dispose: under the lock, every sink still advised is unadvised and the
+		/// connection point is released, leaving the provider unconnected. A destructor can't be
+		/// called by name, so this is a plain method (warning CS0465).
+		/// </summary>
+		private void Finalize()
+		{
+			lock (this)
+			{
+				if (m_ConnectionPoint == null)
+					return;
+				foreach (_IFileDuplicateEvents_SinkHelper sinkHelper in m_aEventSinkHelpers)
+					m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+				Marshal.ReleaseComObject(m_ConnectionPoint);
+				m_ConnectionPoint = null;
+				m_aEventSinkHelpers = null;
+			}
 		}
 		/// <summary>
 		/// SuppressFinalize comes after the teardown so it does not run a second time from the
