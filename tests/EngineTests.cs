@@ -10,6 +10,7 @@ public class EngineTests : IDisposable
 {
 	readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 	readonly string startFolder = Directory.GetCurrentDirectory();
+	readonly string home = Environment.GetEnvironmentVariable("HOME");
 	readonly CFileDuplicate engine = new CFileDuplicate();
 	readonly _IFileDuplicateEvents_EventProvider events;
 	readonly List<string> log = new List<string>();
@@ -32,6 +33,7 @@ public class EngineTests : IDisposable
 	{
 		events.Dispose();
 		Directory.SetCurrentDirectory(startFolder);
+		Environment.SetEnvironmentVariable("HOME", home);
 		Directory.Delete(folder, true);
 	}
 
