@@ -60,6 +60,9 @@ static HRESULT NotImplemented(void) { return E_NOTIMPL; }
 
 static uint32_t AddRef(Iface *self) { return ++self->engine->refs; }
 
+/* Releases a sink through IUnknown::Release, its vtable's third slot. */
+static void release_sink(void *sink) { ((uint32_t (*)(void *))(*(void ***)sink)[2])(sink); }
+
 static void clear_copies(Engine *e)
 {
 	for (size_t i = 0; i < e->copy_count; i++)
@@ -73,7 +76,7 @@ static uint32_t Release(Iface *self)
 	if (--e->refs)
 		return e->refs;
 	for (size_t i = 0; i < e->sink_count; i++)
-		((uint32_t (*)(void *))(*(void ***)e->sinks[i].sink)[2])(e->sinks[i].sink);
+		release_sink(e->sinks[i].sink);
 	clear_copies(e);
 	free(e->copies);
 	free(e->sinks);
@@ -288,7 +291,7 @@ static HRESULT Unadvise(Iface *self, uint32_t cookie)
 		if (e->sinks[i].cookie == cookie) {
 			void *sink = e->sinks[i].sink;
 			memmove(e->sinks + i, e->sinks + i + 1, (--e->sink_count - i) * sizeof *e->sinks);
-			((uint32_t (*)(void *))(*(void ***)sink)[2])(sink);
+			release_sink(sink);
 			return S_OK;
 		}
 	return CONNECT_E_NOCONNECTION;
