@@ -122,8 +122,7 @@ public sealed class _IFileDuplicateEvents_SinkHelper :
       System.Runtime.InteropServices.TypeLibTypeFlags.FCanCreate), 
    System.Runtime.InteropServices.ComSourceInterfaces(
       "FileDuplicate._IFileDuplicateEvents\0\0"), 
-   System.Runtime.InteropServices.Guid("C0C897A9-81E4-4A3F-B953-A6E7F"+
-"C99C6D5"), 
+   System.Runtime.InteropServices.Guid("C0C897A9-81E4-4A3F-B953-A6E7FC99C6D5"), 
    System.Runtime.InteropServices.ClassInterface(
       System.Runtime.InteropServices.ClassInterfaceType.None)
 ]
@@ -191,8 +190,7 @@ public class CFileDuplicateClass : IFileDuplicate, CFileDuplicate, _IFileDuplica
 /// </summary>
 [
    System.Runtime.InteropServices.ComImport, 
-   System.Runtime.InteropServices.Guid("CA72EFB7-D2DF-4ECF-A9FB-89668"+
-"C40BB1E"), 
+   System.Runtime.InteropServices.Guid("CA72EFB7-D2DF-4ECF-A9FB-89668C40BB1E"), 
    System.Runtime.InteropServices.TypeLibType(
       (short)(System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable | System.Runtime.InteropServices.TypeLibTypeFlags.FDual))
 ]
@@ -226,8 +224,7 @@ public interface IFileDuplicate {
 /// </summary>
 [
    System.Runtime.InteropServices.ComImport, 
-   System.Runtime.InteropServices.Guid("CA72EFB7-D2DF-4ECF-A9FB-89668"+
-"C40BB1E"), 
+   System.Runtime.InteropServices.Guid("CA72EFB7-D2DF-4ECF-A9FB-89668C40BB1E"), 
    System.Runtime.InteropServices.CoClass(typeof(CFileDuplicateClass))
 ]
 public interface CFileDuplicate : IFileDuplicate, _IFileDuplicateEvents_Event {
@@ -239,8 +236,7 @@ public interface CFileDuplicate : IFileDuplicate, _IFileDuplicateEvents_Event {
 /// </summary>
 [
    System.Runtime.InteropServices.ComImport, 
-   System.Runtime.InteropServices.Guid("C05D1F8A-26EF-42BD-94FC-E2076"+
-"16B8D28"), 
+   System.Runtime.InteropServices.Guid("C05D1F8A-26EF-42BD-94FC-E207616B8D28"), 
    System.Runtime.InteropServices.TypeLibType(
       (short)(System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable)), 
    System.Runtime.InteropServices.InterfaceType(
