@@ -5,9 +5,8 @@ namespace FileDuplicate {
 /// _IFileDuplicateEvents and no generated class interface.
 /// </summary>
 [
-   System.Runtime.InteropServices.TypeLibType((
-      short)(
- System.Runtime.InteropServices.TypeLibTypeFlags.FHidden)), 
+   System.Runtime.InteropServices.TypeLibType(
+      System.Runtime.InteropServices.TypeLibTypeFlags.FHidden), 
    System.Runtime.InteropServices.ClassInterface(
       System.Runtime.InteropServices.ClassInterfaceType.None)
 ]
@@ -192,7 +191,7 @@ public class CFileDuplicateClass : IFileDuplicate, CFileDuplicate, _IFileDuplica
    System.Runtime.InteropServices.ComImport, 
    System.Runtime.InteropServices.Guid("CA72EFB7-D2DF-4ECF-A9FB-89668C40BB1E"), 
    System.Runtime.InteropServices.TypeLibType(
-      (short)(System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable | System.Runtime.InteropServices.TypeLibTypeFlags.FDual))
+      System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable | System.Runtime.InteropServices.TypeLibTypeFlags.FDual)
 ]
 public interface IFileDuplicate {
     
@@ -238,9 +237,9 @@ public interface CFileDuplicate : IFileDuplicate, _IFileDuplicateEvents_Event {
    System.Runtime.InteropServices.ComImport, 
    System.Runtime.InteropServices.Guid("C05D1F8A-26EF-42BD-94FC-E207616B8D28"), 
    System.Runtime.InteropServices.TypeLibType(
-      (short)(System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable)), 
+      System.Runtime.InteropServices.TypeLibTypeFlags.FDispatchable), 
    System.Runtime.InteropServices.InterfaceType(
-      (short)(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch))
+      System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)
 ]
 public interface _IFileDuplicateEvents {
     
