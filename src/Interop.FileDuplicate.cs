@@ -37,14 +37,14 @@ public sealed class _IFileDuplicateEvents_SinkHelper :
             int pVal) {
         // A null delegate means no managed handler is attached. The callback then returns without
         // doing anything, so the native side never receives a failure from an unsubscribed event.
-        if ((this.m_OnErrorDelegate != null)) {
+        if (this.m_OnErrorDelegate != null) {
             this.m_OnErrorDelegate(pVal);
             return;
         }
     }
  
     public void OnScanStart() {
-        if ((this.m_OnScanStartDelegate != null)) {
+        if (this.m_OnScanStartDelegate != null) {
             this.m_OnScanStartDelegate();
             return;
         }
@@ -52,7 +52,7 @@ public sealed class _IFileDuplicateEvents_SinkHelper :
  
     public void OnScanItemChanged(
             uint index) {
-        if ((this.m_OnScanItemChangedDelegate != null)) {
+        if (this.m_OnScanItemChangedDelegate != null) {
             this.m_OnScanItemChangedDelegate(index);
             return;
         }
@@ -60,14 +60,14 @@ public sealed class _IFileDuplicateEvents_SinkHelper :
  
     public void OnScanFinish(
             bool isAbort) {
-        if ((this.m_OnScanFinishDelegate != null)) {
+        if (this.m_OnScanFinishDelegate != null) {
             this.m_OnScanFinishDelegate(isAbort);
             return;
         }
     }
  
     public void OnCleanStart() {
-        if ((this.m_OnCleanStartDelegate != null)) {
+        if (this.m_OnCleanStartDelegate != null) {
             this.m_OnCleanStartDelegate();
             return;
         }
@@ -75,7 +75,7 @@ public sealed class _IFileDuplicateEvents_SinkHelper :
  
     public void OnCleanFinish(
             bool isAbort) {
-        if ((this.m_OnCleanFinishDelegate != null)) {
+        if (this.m_OnCleanFinishDelegate != null) {
             this.m_OnCleanFinishDelegate(isAbort);
             return;
         }
@@ -87,7 +87,7 @@ public sealed class _IFileDuplicateEvents_SinkHelper :
     /// </summary>
     public void OnProgress(
             string CurFileName) {
-        if ((this.m_OnProgressDelegate != null)) {
+        if (this.m_OnProgressDelegate != null) {
             this.m_OnProgressDelegate(CurFileName);
             return;
         }
