@@ -113,7 +113,7 @@ public sealed class _IFileDuplicateEvents_SinkHelper :
 /// Runtime-callable wrapper for the native coclass, with no managed body. The extern members
 /// dispatch through COM. ComSourceInterfaces names the event source, and its string is double-null
 /// terminated. Wiring to its _Event interface goes through connection points, using the sink helper
-/// below.
+/// above.
 /// </summary>
 [
    System.Runtime.InteropServices.ComImport, 
