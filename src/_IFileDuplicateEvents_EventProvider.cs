@@ -16,10 +16,8 @@ namespace FileDuplicate
 		/// </summary>
 		private void Init()
 		{
-			IConnectionPoint tempConnectionPoint = null;
-			Guid tempGuid = new Guid(new byte[]{0x8a, 0x1f, 0x5d, 0xc0, 0xef, 0x26, 0xbd, 0x42, 0x94, 0xfc, 0xe2, 0x7, 0x61, 0x6b, 0x8d, 0x28});
-			m_ConnectionPointContainer.FindConnectionPoint(ref tempGuid, out tempConnectionPoint);
-			m_ConnectionPoint = (IConnectionPoint)tempConnectionPoint;
+			Guid tempGuid = typeof(_IFileDuplicateEvents).GUID;
+			m_ConnectionPointContainer.FindConnectionPoint(ref tempGuid, out m_ConnectionPoint);
 			m_aEventSinkHelpers = new ArrayList();
 		}
 		public event _IFileDuplicateEvents_OnErrorEventHandler OnError
