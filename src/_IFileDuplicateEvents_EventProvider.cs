@@ -361,10 +361,9 @@ namespace FileDuplicate
 		}
 		/// <summary>
 		/// Teardown for Dispose: under the lock, every sink still advised is unadvised and the
-		/// connection point is released, leaving the provider unconnected. A destructor can't be
-		/// called by name, so this is a plain method (warning CS0465).
+		/// connection point is released, leaving the provider unconnected.
 		/// </summary>
-		private void Finalize()
+		private void Disconnect()
 		{
 			lock (this)
 			{
@@ -383,7 +382,7 @@ namespace FileDuplicate
 		/// </summary>
 		public void Dispose()
 		{
-			Finalize();
+			Disconnect();
 			GC.SuppressFinalize(this);
 		}
 	}
